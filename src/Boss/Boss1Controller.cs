@@ -560,8 +560,8 @@ namespace EvroDor.Boss
             {
                 if (hitboxes[i] != null)
                 {
-                    // Toggles only the component, so the colliders stay active;
-                    // BossDamageTrigger's trigger callbacks are not sent while it is disabled.
+                    // Toggles only the component, so the colliders stay active; a disabled
+                    // BossDamageTrigger ignores its trigger callbacks.
                     hitboxes[i].enabled = active;
                 }
             }

@@ -63,7 +63,9 @@ namespace EvroDor.Boss
 
         private void TryHit(Collider2D other)
         {
-            if (other == null) return;
+            // Unity sends trigger messages to disabled behaviours too; a disabled hitbox hurts
+            // nobody.
+            if (!enabled || other == null) return;
             if (!IsPlayer(other)) return;
             if (Time.time - _lastHitTime < _hitCooldownSeconds)
             {

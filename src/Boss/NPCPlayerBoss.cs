@@ -60,6 +60,12 @@ namespace EvroDor.Boss
         [SerializeField] private float _meleeIntervalSeconds = 1f;
         [SerializeField] private float _meleeDamageAmount = 5f;
 
+        [Header("Projectiles (while chasing)")]
+        [SerializeField] private NPCProjectile _projectilePrefab;
+        [Tooltip("Optional spawn point. If null, uses this transform.")]
+        [SerializeField] private Transform _firePoint;
+        [SerializeField] private float _fireIntervalSeconds = 2f;
+
         [Header("Activation")]
         [Tooltip("If false, NPC does not chase until StartFight() is called (e.g. by ProximityActivationTrigger).")]
         [SerializeField] private bool _startOnEnable = true;
@@ -75,6 +81,7 @@ namespace EvroDor.Boss
         private bool _jumpPressed;
         private bool _isActive;
         private float _lastAttackTime = -999f;
+        private float _lastFireTime = -999f;
         private bool _isGrounded;
         private bool _wasGrounded;
         private int _jumpsRemaining;
@@ -138,6 +145,7 @@ namespace EvroDor.Boss
             UpdateGrounded();
             UpdateAIInput();
             TryAttack();
+            TryFire();
             // The animator trigger fires on the request, even if FixedUpdate later finds no jumps
             // left.
             if (_animator != null && _jumpPressed)
@@ -224,6 +232,18 @@ namespace EvroDor.Boss
             PlayerHealth health = _chaseTarget.GetComponentInChildren<PlayerHealth>();
             if (health != null)
                 health.TakeDamage(_meleeDamageAmount);
+        }
+
+        /// <summary>While chasing, fires one level projectile toward the target every interval.</summary>
+        private void TryFire()
+        {
+            if (!_isActive || _chaseTarget == null || _projectilePrefab == null) return;
+            if (Time.time - _lastFireTime < _fireIntervalSeconds) return;
+            _lastFireTime = Time.time;
+            Vector3 origin = _firePoint != null ? _firePoint.position : transform.position;
+            NPCProjectile projectile = Instantiate(_projectilePrefab, origin, Quaternion.identity);
+            projectile.SetDirection(_chaseTarget.position - origin);
+            projectile.SetOwner(transform);
         }
 
         /// <summary>True if something other than the target or the NPC itself is close ahead of the feet in the movement direction.</summary>
