@@ -119,7 +119,7 @@ namespace EvroDor.Play
         /// <summary>Ground, walls, the player, a dual-reality platform and the world roots.</summary>
         private static GameObject BuildLevelCommon()
         {
-            foreach (var (name, x, y, w, h) in new[] { ("Ground", 0f, -0.5f, 20f, 1f), ("WallLeft", -10f, 5f, 1f, 12f), ("WallRight", 10f, 5f, 1f, 12f) })
+            foreach (var (name, x, y, w, h) in new[] { ("Ground", 0f, -0.5f, 20f, 1f), ("WallLeft", -10f, 19.5f, 1f, 40f), ("WallRight", 10f, 19.5f, 1f, 40f) })
             {
                 var solid = Root(name, x, y);
                 solid.tag = "Ground";

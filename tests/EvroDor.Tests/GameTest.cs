@@ -37,6 +37,13 @@ namespace EvroDor.Tests
             return root.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
         }
 
+        /// <summary>Reads a serialized reference, as the inspector shows it.</summary>
+        protected static T Field<T>(object target, string name)
+        {
+            var field = target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            return (T)field.GetValue(target);
+        }
+
         protected static void Hold(KeyCode key, float seconds)
         {
             EngineHost.Press(key);
