@@ -266,9 +266,9 @@ namespace EvroDor.Play
             var health = npc.AddComponent<BossHealth>();
             var animator = AnimatorWithEntry(npc, "idle");
             var melee = Child(npc, "MeleeHitbox");
-            Box(melee, 1.6f, 1.2f, true);
+            Box(melee, 1.6f, 1.2f, true).enabled = false;
             Add<NPCMeleeHitbox>(melee, "_animator", animator);
-            Add<NPCPlayerBoss>(npc, "_rb", rb, "_groundCheck", Child(npc, "GroundCheck", 0f, -0.5f).transform, "_groundMask", 1 << GroundLayer,
+            Add<NPCPlayerBoss>(npc, "_rb", rb, "_groundCheck", Child(npc, "GroundCheck", 0f, -0.45f).transform, "_groundMask", 1 << GroundLayer,
                 "_chaseTarget", player.transform, "_jumpIntervalMin", 2f, "_jumpIntervalMax", 4f, "_obstacleMask", 1 << GroundLayer,
                 "_animator", animator, "_startOnEnable", false,
                 "_projectilePrefab", NpcProjectilePrefab().GetComponent<NPCProjectile>(), "_firePoint", Child(npc, "FirePoint").transform);

@@ -184,15 +184,16 @@ namespace EvroDor.Boss
 
         public void StopFight()
         {
+            // Only a running fight has swayed the target; before the first start the rest position
+            // is not captured yet and must not be applied.
             if (_loopRoutine != null)
             {
                 StopCoroutine(_loopRoutine);
                 _loopRoutine = null;
+                Transform swayTarget = _mainViewSwayTarget != null ? _mainViewSwayTarget : transform;
+                float restY = _mainViewSwayUseFixedY ? _mainViewSwayFixedY : _mainViewRestPosition.y;
+                swayTarget.position = new Vector3(_mainViewRestPosition.x, restY, _mainViewRestPosition.z);
             }
-
-            Transform swayTarget = _mainViewSwayTarget != null ? _mainViewSwayTarget : transform;
-            float restY = _mainViewSwayUseFixedY ? _mainViewSwayFixedY : _mainViewRestPosition.y;
-            swayTarget.position = new Vector3(_mainViewRestPosition.x, restY, _mainViewRestPosition.z);
 
             // During OnDisable, toggling child objects and sprites is skipped; only the coroutine
             // is stopped and the position reset.
