@@ -101,15 +101,23 @@ namespace EvroDor.Tests
             var npc = Find<NPCPlayerBoss>();
             var npcHealth = npc.GetComponent<BossHealth>();
             var player = Find<PlayerHealth>();
-            EngineHost.StepSeconds(1f);
+            // By 4 s its first timed jump (2-4 s) is due, but it waits to be started.
+            EngineHost.StepSeconds(4f);
             Assert.Equal(7f, npc.transform.position.x, 3);
+            Assert.Equal(0.5f, npc.transform.position.y, 3);
             Assert.Null(Find<NPCProjectile>());
 
             npc.StartFight();
             EngineHost.Step(2);
             var shot = Find<NPCProjectile>();
             var shotX = shot.transform.position.x;
-            EngineHost.StepSeconds(0.5f);
+            var top = 0f;
+            for (var i = 0; i < 30; i++)
+            {
+                EngineHost.Step();
+                top = Mathf.Max(top, npc.transform.position.y);
+            }
+            Assert.True(top > 2f);
             Assert.True(shot.transform.position.x < shotX - 4f);
             Assert.Equal(0.5f, shot.transform.position.y, 3);
             EngineHost.StepSeconds(0.8f);
@@ -119,17 +127,10 @@ namespace EvroDor.Tests
             Assert.Equal(100f, npcHealth.CurrentHealth);
             Assert.True(npc.transform.position.x < 0f);
 
-            // No more shots: what follows is melee alone.
+            // No more shots: what follows is melee alone, 5 a second while in range.
             EngineHost.Set(npc, "_projectilePrefab", null);
-            var top = 0f;
-            for (var i = 0; i < 60 * 5; i++)
-            {
-                EngineHost.Step();
-                top = Mathf.Max(top, npc.transform.position.y);
-            }
-            Assert.True(top > 2f);
-            // At least two melee hits of 5, one a second while in range.
-            Assert.True(player.CurrentHealth <= 82f);
+            EngineHost.StepSeconds(4f);
+            Assert.True(player.CurrentHealth <= 92f - 10f);
         }
 
         [Fact]
