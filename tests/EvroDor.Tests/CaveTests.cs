@@ -173,8 +173,11 @@ namespace EvroDor.Tests
             Assert.NotNull(Field<Coroutine>(sideDragons, "_loopRoutine"));
 
             // Leaving and coming back does not start the sequence again.
-            Hold(KeyCode.A, 0.6f);
-            Hold(KeyCode.D, 0.6f);
+            var player = Find<PlayerController2D>().transform;
+            player.position = new Vector3(-6f, 0.5f, 0f);
+            EngineHost.Step(3);
+            player.position = new Vector3(-2f, 0.5f, 0f);
+            EngineHost.Step(3);
             Assert.Equal(1f, swipe.color.a);
         }
     }

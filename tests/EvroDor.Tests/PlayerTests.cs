@@ -173,7 +173,10 @@ namespace EvroDor.Tests
             EngineHost.StepSeconds(0.1f);
             Assert.True(player.transform.position.x > x);
 
+            // Back inside once the push is over, but still invincible.
+            EngineHost.StepSeconds(0.2f);
             player.transform.position = hitbox.transform.position;
+            player.GetComponent<Rigidbody2D>().linearVelocity = Vector2.zero;
             EngineHost.StepSeconds(0.5f);
             Assert.Equal(90f, player.CurrentHealth);
         }
