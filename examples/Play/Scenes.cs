@@ -161,29 +161,21 @@ namespace EvroDor.Play
             return player;
         }
 
-        private static GameObject BossProjectilePrefab()
+        /// <summary>Prefabs are built once and kept across loads, as assets are.</summary>
+        private static T Prefab<T>(ref GameObject cached, string name, float size, bool withBody) where T : Component
         {
-            if (_bossProjectilePrefab == null)
+            if (cached == null)
             {
-                _bossProjectilePrefab = new GameObject("BossProjectile");
-                EngineHost.MarkPrefab(_bossProjectilePrefab);
-                Box(_bossProjectilePrefab, 0.5f, 0.5f, true);
-                _bossProjectilePrefab.AddComponent<BossProjectile>();
+                cached = new GameObject(name);
+                EngineHost.MarkPrefab(cached);
+                Box(cached, size, size, true);
+                if (withBody)
+                {
+                    cached.AddComponent<Rigidbody2D>();
+                }
+                cached.AddComponent<T>();
             }
-            return _bossProjectilePrefab;
-        }
-
-        private static GameObject NpcProjectilePrefab()
-        {
-            if (_npcProjectilePrefab == null)
-            {
-                _npcProjectilePrefab = new GameObject("NPCProjectile");
-                EngineHost.MarkPrefab(_npcProjectilePrefab);
-                Box(_npcProjectilePrefab, 0.4f, 0.4f, true);
-                _npcProjectilePrefab.AddComponent<Rigidbody2D>();
-                _npcProjectilePrefab.AddComponent<NPCProjectile>();
-            }
-            return _npcProjectilePrefab;
+            return cached.GetComponent<T>();
         }
 
         private static GameObject BuildBoss1(GameObject player)
@@ -204,7 +196,7 @@ namespace EvroDor.Play
                 hitboxes[i] = hitbox.AddComponent<BossDamageTrigger>();
             }
 
-            var spawner = Add<BossProjectileSpawner>(Child(boss, "ProjectileSpawner"), "_projectilePrefab", BossProjectilePrefab().GetComponent<BossProjectile>());
+            var spawner = Add<BossProjectileSpawner>(Child(boss, "ProjectileSpawner"), "_projectilePrefab", Prefab<BossProjectile>(ref _bossProjectilePrefab, "BossProjectile", 0.5f, false));
             var slide = Child(boss, "SlideHand");
             slide.SetActive(false);
             Box(slide, 1.5f, 1.5f, true);
@@ -271,7 +263,7 @@ namespace EvroDor.Play
             Add<NPCPlayerBoss>(npc, "_rb", rb, "_groundCheck", Child(npc, "GroundCheck", 0f, -0.45f).transform, "_groundMask", 1 << GroundLayer,
                 "_chaseTarget", player.transform, "_jumpIntervalMin", 2f, "_jumpIntervalMax", 4f, "_obstacleMask", 1 << GroundLayer,
                 "_animator", animator, "_startOnEnable", false,
-                "_projectilePrefab", NpcProjectilePrefab().GetComponent<NPCProjectile>(), "_firePoint", Child(npc, "FirePoint").transform);
+                "_projectilePrefab", Prefab<NPCProjectile>(ref _npcProjectilePrefab, "NPCProjectile", 0.4f, true), "_firePoint", Child(npc, "FirePoint").transform);
 
             var sideDragons = Root("SideDragons");
             Add<DragonSideOnlyController>(sideDragons, "_sideViewLeft", SideDragon("CaveDragonLeft", -14f),
