@@ -83,10 +83,6 @@ namespace UnityEngine
         {
             foreach (var go in World.LiveObjects())
             {
-                if (go is T asObject)
-                {
-                    return asObject;
-                }
                 foreach (var c in go._components)
                 {
                     if (c is T found)

@@ -82,15 +82,10 @@ namespace UnityEngine
     {
         None,
         Space,
-        Return,
-        Escape,
         LeftArrow,
         RightArrow,
-        UpArrow,
-        DownArrow,
         A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Mouse0,
-        Mouse1
+        Mouse0
     }
 
     public static class Input
