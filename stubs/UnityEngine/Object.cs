@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -81,17 +82,7 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object
         {
-            foreach (var go in World.LiveObjects())
-            {
-                foreach (var c in go._components)
-                {
-                    if (c is T found)
-                    {
-                        return found;
-                    }
-                }
-            }
-            return null;
+            return World.Live<Component>().OfType<T>().FirstOrDefault();
         }
 
         public static T Instantiate<T>(T original) where T : Object
