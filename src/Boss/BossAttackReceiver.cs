@@ -92,6 +92,11 @@ namespace EvroDor.Boss
                 _bossHealth.TakeDamage(_damageAmount);
                 _hitThisAttack = true;
             }
+            else if (normalized < _activeWindowStart || normalized > _activeWindowEnd)
+            {
+                // Outside the window re-arms, so each loop of a looping clip hits once.
+                _hitThisAttack = false;
+            }
         }
 
         private void OnTriggerEnter2D(Collider2D other)

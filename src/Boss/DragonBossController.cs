@@ -100,6 +100,9 @@ namespace EvroDor.Boss
         private bool _isDisabling;
         private int _lastAttackIndex = -1;
         private Vector3 _mainViewRestPosition;
+        // The side dragon or lava a routine has moved, and the position to put it back at.
+        private Transform _movedTransform;
+        private Vector3 _movedRestPosition;
 
         private void Awake()
         {
@@ -193,6 +196,14 @@ namespace EvroDor.Boss
                 Transform swayTarget = _mainViewSwayTarget != null ? _mainViewSwayTarget : transform;
                 float restY = _mainViewSwayUseFixedY ? _mainViewSwayFixedY : _mainViewRestPosition.y;
                 swayTarget.position = new Vector3(_mainViewRestPosition.x, restY, _mainViewRestPosition.z);
+            }
+
+            // A side attack or lava rise cut short leaves its object offset; the next one would read
+            // that as its attack position or top.
+            if (_movedTransform != null)
+            {
+                _movedTransform.position = _movedRestPosition;
+                _movedTransform = null;
             }
 
             // During OnDisable, toggling child objects and sprites is skipped; only the coroutine
@@ -289,6 +300,8 @@ namespace EvroDor.Boss
             Vector3 attackPosition = sideView.transform.position;
             float dir = useLeft ? -_moveBackDistance : _moveBackDistance;
             Vector3 backPosition = attackPosition + new Vector3(dir, 0f, 0f);
+            _movedTransform = sideView.transform;
+            _movedRestPosition = attackPosition;
 
             // Phase 1: back dragon fades out
             yield return FadeSprites(_mainViewSprites, 1f, 0f, _fadeOutDuration);
@@ -353,6 +366,7 @@ namespace EvroDor.Boss
             // Snaps back to the attack position while hidden so the next attack reads the same
             // start point; skipping this would drift the dragon by _moveBackDistance each time.
             sideView.transform.position = attackPosition;
+            _movedTransform = null;
             if (sideView.activeSelf)
             {
                 sideView.SetActive(false);
@@ -374,6 +388,8 @@ namespace EvroDor.Boss
             // whenever this starts.
             Vector3 topPosition = _lavaObject.transform.position;
             float startY = topPosition.y - _lavaRiseHeight;
+            _movedTransform = _lavaObject.transform;
+            _movedRestPosition = topPosition;
             _lavaObject.transform.position = new Vector3(topPosition.x, startY, topPosition.z);
             if (!_lavaObject.activeSelf)
             {
@@ -405,6 +421,7 @@ namespace EvroDor.Boss
 
             // Restored to the top before hiding, for the same reason as the side dragon reset.
             _lavaObject.transform.position = topPosition;
+            _movedTransform = null;
             if (_lavaObject != null && _lavaObject.activeSelf)
             {
                 _lavaObject.SetActive(false);

@@ -41,6 +41,9 @@ namespace EvroDor.Boss
         private Coroutine _loopRoutine;
         private bool _isDisabling;
         private int _lastSideIndex = -1;
+        // The side dragon an attack has moved, and its attack position to put it back at.
+        private GameObject _movedSideView;
+        private Vector3 _movedSideViewPosition;
 
         private void OnEnable()
         {
@@ -70,6 +73,14 @@ namespace EvroDor.Boss
             {
                 StopCoroutine(_loopRoutine);
                 _loopRoutine = null;
+            }
+
+            // An attack cut short leaves its side dragon offset; the next attack would read that
+            // as its attack position.
+            if (_movedSideView != null)
+            {
+                _movedSideView.transform.position = _movedSideViewPosition;
+                _movedSideView = null;
             }
 
             if (!_isDisabling)
@@ -129,6 +140,8 @@ namespace EvroDor.Boss
             Vector3 attackPosition = sideView.transform.position;
             float dir = fromLeft ? -_moveBackDistance : _moveBackDistance;
             Vector3 backPosition = attackPosition + new Vector3(dir, 0f, 0f);
+            _movedSideView = sideView;
+            _movedSideViewPosition = attackPosition;
 
             // Starts offset outward from its scene position: left moves further left, right
             // further right.
@@ -182,6 +195,7 @@ namespace EvroDor.Boss
             // Snapped back to the scene position while hidden so the next attack starts from the
             // same point.
             sideView.transform.position = attackPosition;
+            _movedSideView = null;
             if (sideView.activeSelf)
             {
                 sideView.SetActive(false);

@@ -100,7 +100,7 @@ namespace EvroDor.Boss
         {
             if (_rb == null) _rb = GetComponent<Rigidbody2D>();
             // Starts with full jumps; UpdateGrounded refills them each frame the feet touch
-            // ground.
+            // ground and the body is not rising.
             _jumpsRemaining = _maxJumps;
             // With both interval fields at 0, Random.Range returns 0 and the first timed jump is
             // never used, because UpdateAIInput also needs Max > 0.
@@ -186,7 +186,8 @@ namespace EvroDor.Boss
             }
             Collider2D hit = Physics2D.OverlapCircle(_groundCheck.position, _groundCheckRadius, _groundMask);
             _isGrounded = hit != null;
-            if (_isGrounded)
+            // Not while rising: feet still near the ground after a jump must not refill it.
+            if (_isGrounded && _rb.linearVelocity.y <= 0f)
                 _jumpsRemaining = _maxJumps;
         }
 
@@ -253,12 +254,16 @@ namespace EvroDor.Boss
             Vector2 feet = _groundCheck.position;
             float dirX = _moveInput > 0f ? 1f : -1f;
             // The ray is 0.2 longer than the set distance; the default 0.4 casts 0.6.
-            RaycastHit2D hit = Physics2D.Raycast(feet, Vector2.right * dirX, _obstacleCheckDistance + 0.2f, _obstacleMask);
-            if (hit.collider == null) return false;
-            // Hits on the target or on the NPC's own hierarchy don't count as walls.
-            if (_chaseTarget != null && hit.collider.transform.root == _chaseTarget.root) return false;
-            if (hit.collider.transform.root == transform.root) return false;
-            return true;
+            // All hits, nearest first: the ray starts inside the NPC's own collider, which must not
+            // hide a wall behind it.
+            foreach (RaycastHit2D hit in Physics2D.RaycastAll(feet, Vector2.right * dirX, _obstacleCheckDistance + 0.2f, _obstacleMask))
+            {
+                // Hits on the target or on the NPC's own hierarchy don't count as walls.
+                if (_chaseTarget != null && hit.collider.transform.root == _chaseTarget.root) continue;
+                if (hit.collider.transform.root == transform.root) continue;
+                return true;
+            }
+            return false;
         }
 
         private void UpdateAnimator()

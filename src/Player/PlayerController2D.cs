@@ -93,7 +93,8 @@ namespace EvroDor.Player
         private void UpdateGrounded()
         {
             _isGrounded = _groundCheck != null && Physics2D.OverlapCircle(_groundCheck.position, _groundCheckRadius, _groundMask) != null;
-            if (_isGrounded)
+            // Not while rising: feet still near the ground after a jump must not refill it.
+            if (_isGrounded && _rb.linearVelocity.y <= 0f)
                 _jumpsRemaining = _maxJumps;
             if (_isGrounded && !_wasGrounded)
                 OnLanded?.Invoke(transform.position);

@@ -134,6 +134,21 @@ namespace EvroDor.Tests
         }
 
         [Fact]
+        public void NpcJumpsAWallAheadThoughItsRayStartsInsideItsOwnCollider()
+        {
+            Load(3);
+            var npc = Find<NPCPlayerBoss>();
+            // The default everything mask, wall jumps only and no shots in the way.
+            EngineHost.Set(npc, "_obstacleMask", ~0);
+            EngineHost.Set(npc, "_jumpIntervalMax", 0f);
+            EngineHost.Set(npc, "_projectilePrefab", null);
+            new GameObject("Wall").AddComponent<BoxCollider2D>().transform.position = new Vector3(3f, 0.5f, 0f);
+            npc.StartFight();
+            EngineHost.StepSeconds(2f);
+            Assert.True(npc.transform.position.x < 2f);
+        }
+
+        [Fact]
         public void NpcMeleeHitboxHurtsOnlyInsideTheAttackWindow()
         {
             Load(3);
