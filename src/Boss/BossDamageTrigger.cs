@@ -94,7 +94,7 @@ namespace EvroDor.Boss
             var player = other.GetComponentInParent<PlayerController2D>();
             if (player == null) return;
 
-            Vector2 dir = (other.transform.position - transform.position);
+            Vector2 dir = other.transform.position - transform.position;
             // Only horizontal push from the trigger; the vertical part comes solely from
             // _knockbackUp.
             dir.y = 0f;

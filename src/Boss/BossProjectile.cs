@@ -75,7 +75,7 @@ namespace EvroDor.Boss
             var controller = other.GetComponentInParent<PlayerController2D>();
             if (controller == null) return;
 
-            Vector2 toPlayer = (Vector2)(other.transform.position - transform.position);
+            Vector2 toPlayer = other.transform.position - transform.position;
             // Pushes horizontally away from the impact point; the upward part comes only from
             // _knockbackUp.
             toPlayer.y = 0f;

@@ -106,7 +106,7 @@ namespace EvroDor.Boss
         {
             PlayerController2D player = other.GetComponentInParent<PlayerController2D>();
             if (player == null) return;
-            Vector2 direction = (Vector2)(other.transform.position - transform.position);
+            Vector2 direction = other.transform.position - transform.position;
             // Knockback is always horizontal away from the NPC, plus a fixed upward part.
             direction.y = 0f;
             // When the two positions share the same x, normalizing a zero vector would give no

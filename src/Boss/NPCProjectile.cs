@@ -110,7 +110,7 @@ namespace EvroDor.Boss
             PlayerController2D player = other.GetComponentInParent<PlayerController2D>();
             if (player == null) return;
             // Pushes away from the projectile's position, not along its flight direction.
-            Vector2 direction = (Vector2)(other.transform.position - transform.position);
+            Vector2 direction = other.transform.position - transform.position;
             direction.y = 0f;
             if (direction.sqrMagnitude < 0.001f)
                 direction = Vector2.right;
